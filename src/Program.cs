@@ -18,7 +18,7 @@ namespace AuthRequest
                 OtherProduct = args[0];
                 string pars = args[1];
                 string token = args[2];
-                string url_prefix = "https://requests.example/code_mgmt/";
+                string url_prefix = Environment.GetEnvironmentVariable("AUTHREQUEST_URL_PREFIX") ?? "https://requests.example/code_mgmt/";
                 int numPars = pars.Split('&').Length;
                 var client = new HttpClient();
                 client.DefaultRequestHeaders.Add("Authorization", token);
