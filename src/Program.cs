@@ -31,9 +31,8 @@ namespace AuthRequest
                 try
                 {
                     HttpResponseMessage response = await client.GetAsync(url);
-                    string body = await response.Content.ReadAsStringAsync();
+                    callResponse = await response.Content.ReadAsStringAsync();
                     statusCode = response.StatusCode.ToString();
-                    callResponse = body.ToString();
                 }
                 catch (Exception e)
                 {
